@@ -8,8 +8,6 @@ using System.Reflection;
 using System.Threading;
 using System.IO;
 
-using sConstants;
-using LicenseManager;
 using DatabaseManager;
 
 namespace Framework
