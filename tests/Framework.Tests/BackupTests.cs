@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -68,7 +67,8 @@ namespace Framework.Tests
 		}
 
 		/// <summary>
-		/// Back Up and Exit, then Back Up And Exit into sFolder; returns the log and the progress as the dialog closes, or now if it stays open.
+		/// Back Up and Exit, then Back Up And Exit into sFolder; returns the log and the progress as the dialog closes
+		/// (closing it here if the backup left it open).
 		/// </summary>
 		private static string BackUpAndExit(frmExit frm, string sFolder, out int nProgress, out bool bClosed)
 		{
@@ -83,8 +83,12 @@ namespace Framework.Tests
 			Find<TextBox>(frm, "txtPath").Text = sFolder;
 			Click(frm, "btnBackUpExit");
 			bClosed = frm.IsDisposed;
-			nProgress = bClosed ? nClosingProgress : Find<ProgressBar>(frm, "prgBackUp").Value;
-			return bClosed ? sLog : Find<RichTextBox>(frm, "rtbLogMessage").Text;
+			if (!bClosed)
+			{
+				frm.Close();
+			}
+			nProgress = nClosingProgress;
+			return sLog;
 		}
 
 		[Fact]
