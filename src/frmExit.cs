@@ -815,10 +815,16 @@ namespace Framework
 
 		private void btnBackUpExit_Click(object sender, System.EventArgs e)
 		{
+			// The backup calls DoEvents, so its buttons stay disabled until it ends.
+			tlpBackUpButtons.Enabled = false;
 			DatabasesList();
 			if (DoBackupDatabases())
 			{
 				this.Close();
+			}
+			else
+			{
+				tlpBackUpButtons.Enabled = true;
 			}
 		}
 
