@@ -123,7 +123,6 @@ namespace Framework
 			ProgressIncrement(10);
 
 			string sConnectionString = "";
-			DataSet dsTemp = new DataSet();
 
 			dtConnection = dtProductDetail;
 			GetConnectionString(dtConnection.Rows[0], ref sConnectionString);
